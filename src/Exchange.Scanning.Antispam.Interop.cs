@@ -28,11 +28,16 @@ internal partial class Module1
 
 	internal static int initCount;
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	/// <summary>
+	/// Frees a block that NewBlock allocated; the size is that of the allocation.
+	/// </summary>
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe void delete(void* p0, ulong p1);
+	internal static unsafe void delete(void* p0, ulong p1)
+	{
+		NativeMemory.Free(p0);
+	}
 
-	internal static unsafe void ReleaseStreamBuffer(Native.types.gi* ptr)
+	internal static unsafe void ReleaseStreamBuffer(Native.types.NativeBlock48* ptr)
 	{
 		if (ptr != null)
 		{
@@ -83,7 +88,7 @@ internal partial class Module1
 	{
 	}
 
-	internal static unsafe void CopyToNativeWideString(string value, Native.types.gi* outputString)
+	internal static unsafe void CopyToNativeWideString(string value, Native.types.NativeBlock48* outputString)
 	{
 		string text = value ?? string.Empty;
 		// A null value is treated as empty, so the native side always receives a valid buffer; the

@@ -206,6 +206,17 @@ namespace Enterprise.AI.Interop
 		private readonly GfHandle m_tracer;
 		private unsafe Native.IServiceLocator* m_serviceLocator;
 		private bool m_isDestroyed;
+		/// <summary>
+		/// The adaptee and the tracer that the service locator hands out are each held in a new
+		/// native block, whose first 8 bytes are the object's pointer.
+		/// </summary>
+		public unsafe LoaderAdapterBase(kas_engine.loader.gh* adaptee, Native.IServiceLocator* serviceLocator)
+		{
+			this.m_serviceLocator = serviceLocator;
+			this.m_adaptee = new GgHandle((Native.NativeBlock20*)Module1.HoldObject(adaptee));
+			this.m_tracer = new GfHandle((Native.NativeBlock11*)Module1.HoldObject(serviceLocator->GetTracer()));
+		}
+
 		private void MarkDestroyed()
 		{
 			this.m_isDestroyed = true;
@@ -569,6 +580,52 @@ namespace Exchange.Scanning.Antispam.Interop
 		private readonly EngineLoadParamsHandle m_engineLoadParams;
 		private readonly CompilerLoadParamsHandle m_compilerLoadParams;
 		private readonly KasLoaderHandle m_kasLoader;
+		/// <summary>
+		/// Loads the engine library, hands it the three paths through the load parameters and
+		/// keeps the loader it creates. A failing result from the engine gives KasException, and
+		/// whatever was taken by then is released before it reaches the caller.
+		/// </summary>
+		public unsafe KasLoader(string engineLibraryPath, string tempFolder, string basesFolder, string compiledBasesFilePath)
+		{
+			this.m_tempFolder = new GiHandle((Native.types.NativeBlock48*)Module1.NewBlock(48UL));
+			this.m_basesFolder = new GiHandle((Native.types.NativeBlock48*)Module1.NewBlock(48UL));
+			this.m_compiledBasesFilePath = new GiHandle((Native.types.NativeBlock48*)Module1.NewBlock(48UL));
+			this.m_engineLoadParams = new EngineLoadParamsHandle();
+			this.m_compilerLoadParams = new CompilerLoadParamsHandle();
+			this.m_kasLoader = new KasLoaderHandle();
+			bool ok__ = false;
+			try
+			{
+				this.m_hModule = Module1.LoadLibrary(engineLibraryPath);
+				Module1.CopyToNativeWideString(tempFolder, this.m_tempFolder.Unwrap());
+				Module1.CopyToNativeWideString(basesFolder, this.m_basesFolder.Unwrap());
+				Module1.CopyToNativeWideString(compiledBasesFilePath, this.m_compiledBasesFilePath.Unwrap());
+				kas_engine.loader.KasEngineLoadParams* engineParams = this.m_engineLoadParams.op_Assign((kas_engine.loader.KasEngineLoadParams*)Module1.NewBlock(16UL)).Unwrap();
+				engineParams->tempFolder = this.m_tempFolder.Unwrap();
+				engineParams->basesFolder = this.m_basesFolder.Unwrap();
+				kas_engine.loader.KasEngineCompilerLoadParams* compilerParams = this.m_compilerLoadParams.op_Assign((kas_engine.loader.KasEngineCompilerLoadParams*)Module1.NewBlock(16UL)).Unwrap();
+				compilerParams->tempFolder = this.m_tempFolder.Unwrap();
+				compilerParams->compiledBasesFilePath = this.m_compiledBasesFilePath.Unwrap();
+				Native.NativeBlock19 loader = default;
+				delegate* unmanaged<kas_engine.loader.KasEngineLoadParams*, kas_engine.loader.KasEngineCompilerLoadParams*, Native.NativeBlock19*, int> createLoader = (delegate* unmanaged<kas_engine.loader.KasEngineLoadParams*, kas_engine.loader.KasEngineCompilerLoadParams*, Native.NativeBlock19*, int>)Module1.GetProcAddress(this.m_hModule, "kas_create_loader");
+				int result = createLoader(engineParams, compilerParams, &loader);
+				fixed (byte* message = "The KAS engine failed to create its loader."u8)
+				{
+					Module1.check_succeeded(result, (sbyte*)message);
+				}
+
+				this.m_kasLoader.op_Assign(&loader);
+				ok__ = true;
+			}
+			finally
+			{
+				if (!ok__)
+				{
+					this.Dispose(true);
+				}
+			}
+		}
+
 		private unsafe void ReleaseOnFinalize()
 		{
 			Module1.FreeLibrary(this.m_hModule);
@@ -749,6 +806,17 @@ namespace Enterprise.AI.Interop
 		private readonly GfHandle m_tracer;
 		private unsafe Native.IServiceLocator* m_serviceLocator;
 		private bool m_isDestroyed;
+		/// <summary>
+		/// The adaptee and the tracer that the service locator hands out are each held in a new
+		/// native block, whose first 8 bytes are the object's pointer.
+		/// </summary>
+		public unsafe WeightListAdapterBase(kas_engine.IWeightBasedKASList* adaptee, Native.IServiceLocator* serviceLocator)
+		{
+			this.m_serviceLocator = serviceLocator;
+			this.m_adaptee = new BlocklistHandle((Native.NativeBlock15*)Module1.HoldObject(adaptee));
+			this.m_tracer = new GfHandle((Native.NativeBlock11*)Module1.HoldObject(serviceLocator->GetTracer()));
+		}
+
 		private void MarkDestroyed()
 		{
 			this.m_isDestroyed = true;
@@ -974,6 +1042,17 @@ namespace Enterprise.AI.Interop
 		private readonly GfHandle m_tracer;
 		private unsafe Native.IServiceLocator* m_serviceLocator;
 		private bool m_isDestroyed;
+		/// <summary>
+		/// The adaptee and the tracer that the service locator hands out are each held in a new
+		/// native block, whose first 8 bytes are the object's pointer.
+		/// </summary>
+		public unsafe KasSessionAdapterBase(kas_engine.kas_engine550.IKASSession* adaptee, Native.IServiceLocator* serviceLocator)
+		{
+			this.m_serviceLocator = serviceLocator;
+			this.m_adaptee = new NativeSessionHandle((Native.NativeBlock17*)Module1.HoldObject(adaptee));
+			this.m_tracer = new GfHandle((Native.NativeBlock11*)Module1.HoldObject(serviceLocator->GetTracer()));
+		}
+
 		private void MarkDestroyed()
 		{
 			this.m_isDestroyed = true;
@@ -1180,6 +1259,23 @@ internal class KasSessionManagedAdapter : Exchange.Scanning.Antispam.Interfaces.
 	private readonly AddressListHandle m_ipBlacklist;
 	private readonly AddressListHandle m_ipWhitelist;
 	/// <summary>
+	/// Each list argument is the native block that its handle wraps; the session and the service
+	/// locator go to the session adapter.
+	/// </summary>
+	public unsafe KasSessionManagedAdapter(kas_engine.kas_engine550.IKASSession* session, Native.IServiceLocator* serviceLocator, std.hy* allocator, kas_engine.BWListsEKA* blackWhiteLists, Native.NativeBlock15* dnsBlacklist, Native.NativeBlock15* spamUrlRealtimeBlocklist, Native.NativeBlock14* emailBlackList, Native.NativeBlock14* emailWhiteList, Native.NativeBlock14* ipBlacklist, Native.NativeBlock14* ipWhitelist)
+	{
+		this.m_allocator = new AllocatorHandle(allocator);
+		this.m_adapterBase = new KasSessionAdapter(session, serviceLocator);
+		this.m_blackWhiteLists = new BwListsHandle(blackWhiteLists);
+		this.m_dnsBlacklist = new BlocklistHandle(dnsBlacklist);
+		this.m_spamUrlRealtimeBlocklist = new BlocklistHandle(spamUrlRealtimeBlocklist);
+		this.m_emailBlackList = new AddressListHandle(emailBlackList);
+		this.m_emailWhiteList = new AddressListHandle(emailWhiteList);
+		this.m_ipBlacklist = new AddressListHandle(ipBlacklist);
+		this.m_ipWhitelist = new AddressListHandle(ipWhitelist);
+	}
+
+	/// <summary>
 	/// This forwards to the session adapter, so it throws once that adapter has been disposed.
 	/// </summary>
 	public virtual nint NativeObjectPointer
@@ -1343,6 +1439,17 @@ namespace Enterprise.AI.Interop
 		private readonly GfHandle m_tracer;
 		private unsafe Native.IServiceLocator* m_serviceLocator;
 		private bool m_isDestroyed;
+		/// <summary>
+		/// The adaptee and the tracer that the service locator hands out are each held in a new
+		/// native block, whose first 8 bytes are the object's pointer.
+		/// </summary>
+		public unsafe KasDatabaseAdapterBase(kas_engine.kas_engine550.IKASDataBase* adaptee, Native.IServiceLocator* serviceLocator)
+		{
+			this.m_serviceLocator = serviceLocator;
+			this.m_adaptee = new DatabaseHandle((Native.NativeBlock16*)Module1.HoldObject(adaptee));
+			this.m_tracer = new GfHandle((Native.NativeBlock11*)Module1.HoldObject(serviceLocator->GetTracer()));
+		}
+
 		private void MarkDestroyed()
 		{
 			this.m_isDestroyed = true;
