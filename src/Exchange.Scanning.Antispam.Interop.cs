@@ -104,10 +104,10 @@ internal partial class Module1
 	internal static unsafe void CopyToNativeAnsiString(string value, Native.types.NativeBlock4801* outputString)
 	{
 		string text = value ?? string.Empty;
-		// Length is taken from the managed string, so it counts characters, not the bytes of the
-		// ANSI encoding; the temporary buffer is freed as soon as the call returns.
+		// Length is taken from the encoded buffer, so it counts the bytes of the ANSI encoding,
+		// not characters; the temporary buffer is freed as soon as the call returns.
 		sbyte* buffer = (sbyte*)Marshal.StringToHGlobalAnsi(text).ToPointer();
-		ewd(outputString, buffer, (ulong)text.Length);
+		ewd(outputString, buffer, (ulong)MemoryMarshal.CreateReadOnlySpanFromNullTerminated((byte*)buffer).Length);
 		Marshal.FreeHGlobal(new IntPtr(buffer));
 	}
 

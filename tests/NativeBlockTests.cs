@@ -22,6 +22,9 @@ namespace Interop.Tests
 			Assert.Equal(string.Empty, new string(*(char**)copy));
 			Module1.ReleaseStreamBuffer(copy);
 			Module1.fev((Native.types.NativeBlock32*)ansi);
+			Module1.CopyToNativeAnsiString("Zürich", ansi);
+			Assert.Equal("Zürich", new string(*(sbyte**)ansi));
+			Module1.fev((Native.types.NativeBlock32*)ansi);
 			Module1.delete(ansi, 48UL);
 		}
 

@@ -637,6 +637,7 @@ namespace Exchange.Scanning.Antispam.Interop
 			// the module handle is freed. Keep this order.
 			this.m_kasLoader.Reset();
 			Module1.FreeLibrary(this.m_hModule);
+			this.m_hModule = null;
 		}
 
 		[HandleProcessCorruptedStateExceptions()]
