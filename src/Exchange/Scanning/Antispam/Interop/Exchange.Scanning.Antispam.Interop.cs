@@ -33,7 +33,7 @@ namespace Exchange.Scanning.Antispam.Interop
 		{
 			// This stays false until every validation step has returned. Any exception leaves it
 			// false, so the finally block sees that construction failed.
-			bool ok__ = false;
+			bool constructed = false;
 			try
 			{
 				// Validation runs only when enabled. Otherwise the object is returned as soon as
@@ -47,11 +47,11 @@ namespace Exchange.Scanning.Antispam.Interop
 					this.ValidateKsnComponents();
 				}
 
-				ok__ = true;
+				constructed = true;
 			}
 			finally
 			{
-				if (!ok__)
+				if (!constructed)
 				{
 					// Disposing here also runs the base cleanup. The caller gets the exception and
 					// never receives a half-built object.
@@ -81,15 +81,15 @@ namespace Native.types
 		private long storage;
 
 		[SpecialName()]
-		public static unsafe void CopyFrom(NativeBlock32* A_0, NativeBlock32* A_1)
+		public static unsafe void CopyFrom(NativeBlock32* target, NativeBlock32* source)
 		{
-			Module1.few(A_0, A_1);
+			Module1.few(target, source);
 		}
 
 		[SpecialName()]
-		public static unsafe void Release(NativeBlock32* A_0)
+		public static unsafe void Release(NativeBlock32* block)
 		{
-			Module1.fev(A_0);
+			Module1.fev(block);
 		}
 	}
 }
@@ -312,8 +312,7 @@ public class LoaderAdapter : Enterprise.AI.Interop.LoaderAdapterBase, Exchange.S
 		get
 		{
 			this.CheckNotDestroyed();
-			nint ptr_ = new System.IntPtr((void*)this.Adaptee());
-			return ptr_;
+			return new System.IntPtr(this.Adaptee());
 		}
 	}
 
@@ -593,7 +592,7 @@ namespace Exchange.Scanning.Antispam.Interop
 			this.m_engineLoadParams = new EngineLoadParamsHandle();
 			this.m_compilerLoadParams = new CompilerLoadParamsHandle();
 			this.m_kasLoader = new KasLoaderHandle();
-			bool ok__ = false;
+			bool constructed = false;
 			try
 			{
 				this.m_hModule = Module1.LoadLibrary(engineLibraryPath);
@@ -615,11 +614,11 @@ namespace Exchange.Scanning.Antispam.Interop
 				}
 
 				this.m_kasLoader.op_Assign(&loader);
-				ok__ = true;
+				constructed = true;
 			}
 			finally
 			{
-				if (!ok__)
+				if (!constructed)
 				{
 					this.Dispose(true);
 				}
@@ -728,15 +727,15 @@ namespace Native.types
 		private long storage;
 
 		[SpecialName()]
-		public static unsafe void CopyFrom(NativeBlock48* A_0, NativeBlock48* A_1)
+		public static unsafe void CopyFrom(NativeBlock48* target, NativeBlock48* source)
 		{
-			Module1.esj(A_0, A_1);
+			Module1.esj(target, source);
 		}
 
 		[SpecialName()]
-		public static unsafe void Release(NativeBlock48* A_0)
+		public static unsafe void Release(NativeBlock48* block)
 		{
-			Module1.epv(A_0);
+			Module1.epv(block);
 		}
 	}
 }
@@ -911,8 +910,7 @@ public class WeightListAdapter : Enterprise.AI.Interop.WeightListAdapterBase, Ex
 		get
 		{
 			this.CheckNotDestroyed();
-			nint ptr_ = new System.IntPtr((void*)this.Adaptee());
-			return ptr_;
+			return new System.IntPtr(this.Adaptee());
 		}
 	}
 }
@@ -1133,8 +1131,7 @@ public class KasSessionAdapter : Enterprise.AI.Interop.KasSessionAdapterBase, Ex
 		get
 		{
 			this.CheckNotDestroyed();
-			nint ptr_ = new System.IntPtr((void*)this.Adaptee());
-			return ptr_;
+			return new System.IntPtr(this.Adaptee());
 		}
 	}
 
@@ -1550,8 +1547,7 @@ public class KasDatabaseAdapter : Enterprise.AI.Interop.KasDatabaseAdapterBase, 
 		get
 		{
 			this.CheckNotDestroyed();
-			nint ptr_ = new System.IntPtr((void*)this.Adaptee());
-			return ptr_;
+			return new System.IntPtr(this.Adaptee());
 		}
 	}
 }
