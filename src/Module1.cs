@@ -42,18 +42,18 @@ internal partial class Module1
 		if (ptr != null)
 		{
 			epv(ptr);
-			delete((void*)ptr, 48ul);
+			delete(ptr, 48ul);
 		}
 	}
 
 	internal static unsafe void ReleaseKasEngineLoadParams(kas_engine.loader.KasEngineLoadParams* ptr)
 	{
-		delete((void*)ptr, 16ul);
+		delete(ptr, 16ul);
 	}
 
 	internal static unsafe void ReleaseKasEngineCompilerLoadParams(kas_engine.loader.KasEngineCompilerLoadParams* ptr)
 	{
-		delete((void*)ptr, 16ul);
+		delete(ptr, 16ul);
 	}
 
 	internal static unsafe ulong GetTraceBufferSize(Native.detail.TraceBufferHolder* holder)

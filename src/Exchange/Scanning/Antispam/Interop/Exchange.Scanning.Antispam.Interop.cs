@@ -276,11 +276,11 @@ namespace Enterprise.AI.Interop
 					// adaptee last.
 					try
 					{
-						((System.IDisposable)(this.m_tracer)).Dispose();
+						this.m_tracer.Dispose();
 					}
 					finally
 					{
-						((System.IDisposable)(this.m_adaptee)).Dispose();
+						this.m_adaptee.Dispose();
 					}
 				}
 			}
@@ -390,7 +390,7 @@ public partial class EngineLoadParamsHandle : System.IDisposable
 	{
 		// This is a sized delete of 16 bytes and must match the size the parameters were allocated
 		// with. m_ptr is nulled so a second Dispose passes null rather than the freed address.
-		Module1.delete((void*)this.m_ptr, 16UL);
+		Module1.delete(this.m_ptr, 16UL);
 		this.m_ptr = null;
 	}
 
@@ -456,7 +456,7 @@ public partial class CompilerLoadParamsHandle : System.IDisposable
 		// Like the engine parameters, this is a sized delete of 16 bytes that must match the
 		// allocation. Nulling the pointer keeps a repeated Dispose from freeing the same address
 		// twice.
-		Module1.delete((void*)this.m_ptr, 16UL);
+		Module1.delete(this.m_ptr, 16UL);
 		this.m_ptr = null;
 	}
 
@@ -654,19 +654,19 @@ namespace Exchange.Scanning.Antispam.Interop
 				{
 					try
 					{
-						((System.IDisposable)(this.m_kasLoader)).Dispose();
+						this.m_kasLoader.Dispose();
 					}
 					finally
 					{
 						try
 						{
-							((System.IDisposable)(this.m_compilerLoadParams)).Dispose();
+							this.m_compilerLoadParams.Dispose();
 						}
 						finally
 						{
 							try
 							{
-								((System.IDisposable)(this.m_engineLoadParams)).Dispose();
+								this.m_engineLoadParams.Dispose();
 							}
 							finally
 							{
@@ -674,17 +674,17 @@ namespace Exchange.Scanning.Antispam.Interop
 								// in the order compiled-bases path, bases folder, temp folder.
 								try
 								{
-									((System.IDisposable)(this.m_compiledBasesFilePath)).Dispose();
+									this.m_compiledBasesFilePath.Dispose();
 								}
 								finally
 								{
 									try
 									{
-										((System.IDisposable)(this.m_basesFolder)).Dispose();
+										this.m_basesFolder.Dispose();
 									}
 									finally
 									{
-										((System.IDisposable)(this.m_tempFolder)).Dispose();
+										this.m_tempFolder.Dispose();
 									}
 								}
 							}
@@ -877,11 +877,11 @@ namespace Enterprise.AI.Interop
 				{
 					try
 					{
-						((System.IDisposable)(this.m_tracer)).Dispose();
+						this.m_tracer.Dispose();
 					}
 					finally
 					{
-						((System.IDisposable)(this.m_adaptee)).Dispose();
+						this.m_adaptee.Dispose();
 					}
 				}
 			}
@@ -1103,11 +1103,11 @@ namespace Enterprise.AI.Interop
 				{
 					try
 					{
-						((System.IDisposable)(this.m_tracer)).Dispose();
+						this.m_tracer.Dispose();
 					}
 					finally
 					{
-						((System.IDisposable)(this.m_adaptee)).Dispose();
+						this.m_adaptee.Dispose();
 					}
 				}
 			}
@@ -1153,7 +1153,7 @@ public class BwListsHandle : System.IDisposable
 	{
 		// This sized delete uses 64 bytes, the size the black/white list object was allocated
 		// with.
-		Module1.delete((void*)this.m_ptr, 64UL);
+		Module1.delete(this.m_ptr, 64UL);
 		this.m_ptr = null;
 	}
 
@@ -1286,7 +1286,7 @@ internal class KasSessionManagedAdapter : Exchange.Scanning.Antispam.Interfaces.
 
 	public unsafe Native.ITracer* GetTracer()
 	{
-		return ((Enterprise.AI.Interop.KasSessionAdapterBase)(this.m_adapterBase)).GetTracer();
+		return this.m_adapterBase.GetTracer();
 	}
 
 	public void Noop()
@@ -1307,38 +1307,38 @@ internal class KasSessionManagedAdapter : Exchange.Scanning.Antispam.Interfaces.
 		{
 			try
 			{
-				((System.IDisposable)(this.m_ipWhitelist)).Dispose();
+				this.m_ipWhitelist.Dispose();
 			}
 			finally
 			{
 				try
 				{
-					((System.IDisposable)(this.m_ipBlacklist)).Dispose();
+					this.m_ipBlacklist.Dispose();
 				}
 				finally
 				{
 					try
 					{
-						((System.IDisposable)(this.m_emailWhiteList)).Dispose();
+						this.m_emailWhiteList.Dispose();
 					}
 					finally
 					{
 						try
 						{
-							((System.IDisposable)(this.m_emailBlackList)).Dispose();
+							this.m_emailBlackList.Dispose();
 						}
 						finally
 						{
 							// The two blocklist handles are released after all four address lists.
 							try
 							{
-								((System.IDisposable)(this.m_spamUrlRealtimeBlocklist)).Dispose();
+								this.m_spamUrlRealtimeBlocklist.Dispose();
 							}
 							finally
 							{
 								try
 								{
-									((System.IDisposable)(this.m_dnsBlacklist)).Dispose();
+									this.m_dnsBlacklist.Dispose();
 								}
 								finally
 								{
@@ -1346,7 +1346,7 @@ internal class KasSessionManagedAdapter : Exchange.Scanning.Antispam.Interfaces.
 									// handle above has been released.
 									try
 									{
-										((System.IDisposable)(this.m_blackWhiteLists)).Dispose();
+										this.m_blackWhiteLists.Dispose();
 									}
 									finally
 									{
@@ -1354,11 +1354,11 @@ internal class KasSessionManagedAdapter : Exchange.Scanning.Antispam.Interfaces.
 										// which is freed last of all.
 										try
 										{
-											((System.IDisposable)(this.m_adapterBase)).Dispose();
+											this.m_adapterBase.Dispose();
 										}
 										finally
 										{
-											((System.IDisposable)(this.m_allocator)).Dispose();
+											this.m_allocator.Dispose();
 										}
 									}
 								}
@@ -1514,11 +1514,11 @@ namespace Enterprise.AI.Interop
 				{
 					try
 					{
-						((System.IDisposable)(this.m_tracer)).Dispose();
+						this.m_tracer.Dispose();
 					}
 					finally
 					{
-						((System.IDisposable)(this.m_adaptee)).Dispose();
+						this.m_adaptee.Dispose();
 					}
 				}
 			}
@@ -1569,7 +1569,7 @@ internal partial class KasDataBaseManagedAdapter : Exchange.Scanning.Antispam.In
 
 	public unsafe Native.ITracer* GetTracer()
 	{
-		return ((Enterprise.AI.Interop.KasDatabaseAdapterBase)(this.m_adapterBase)).GetTracer();
+		return this.m_adapterBase.GetTracer();
 	}
 
 	[HandleProcessCorruptedStateExceptions()]
@@ -1588,11 +1588,11 @@ internal partial class KasDataBaseManagedAdapter : Exchange.Scanning.Antispam.In
 			{
 				try
 				{
-					((System.IDisposable)(this.m_adapterBase)).Dispose();
+					this.m_adapterBase.Dispose();
 				}
 				finally
 				{
-					((System.IDisposable)(this.m_allocator)).Dispose();
+					this.m_allocator.Dispose();
 				}
 			}
 		}
