@@ -37,7 +37,7 @@ internal partial class Module1
 		NativeMemory.Free(p0);
 	}
 
-	internal static unsafe void ReleaseStreamBuffer(Native.types.NativeBlock48* ptr)
+	internal static unsafe void ReleaseWideString(Native.types.NativeBlock48* ptr)
 	{
 		if (ptr != null)
 		{

@@ -16,11 +16,11 @@ namespace Interop.Tests
 			Module1.CopyToNativeAnsiString("temp", ansi);
 			Assert.Equal("temp", new string(*(sbyte**)ansi));
 			Native.types.NativeBlock48.CopyFrom(copy, wide);
-			Module1.ReleaseStreamBuffer(wide);
+			Module1.ReleaseWideString(wide);
 			Assert.Equal("bases ü", new string(*(char**)copy));
 			Module1.CopyToNativeWideString(null, copy);
 			Assert.Equal(string.Empty, new string(*(char**)copy));
-			Module1.ReleaseStreamBuffer(copy);
+			Module1.ReleaseWideString(copy);
 			Module1.fev((Native.types.NativeBlock32*)ansi);
 			Module1.CopyToNativeAnsiString("Zürich", ansi);
 			Assert.Equal("Zürich", new string(*(sbyte**)ansi));

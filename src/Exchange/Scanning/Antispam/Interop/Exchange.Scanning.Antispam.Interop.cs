@@ -327,13 +327,13 @@ public class GiHandle : System.IDisposable
 	private unsafe Native.types.NativeBlock48* m_ptr;
 	private unsafe void ReleaseOnDispose()
 	{
-		Module1.ReleaseStreamBuffer(this.m_ptr);
+		Module1.ReleaseWideString(this.m_ptr);
 		this.m_ptr = null;
 	}
 
 	private unsafe void ReleaseOnFinalize()
 	{
-		Module1.ReleaseStreamBuffer(this.m_ptr);
+		Module1.ReleaseWideString(this.m_ptr);
 		this.m_ptr = null;
 	}
 
@@ -342,12 +342,12 @@ public class GiHandle : System.IDisposable
 	{
 		if (disposing)
 		{
-			Module1.ReleaseStreamBuffer(this.m_ptr);
+			Module1.ReleaseWideString(this.m_ptr);
 			this.m_ptr = null;
 		}
 		else
 		{
-			Module1.ReleaseStreamBuffer(this.m_ptr);
+			Module1.ReleaseWideString(this.m_ptr);
 			this.m_ptr = null;
 		}
 	}
