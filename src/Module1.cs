@@ -431,14 +431,14 @@ internal partial class Module1
 			SetManagedHandleValue(new object());
 			initCount = 0;
 		}
-		initCount = initCount + 1;
+		initCount++;
 	}
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
 	internal static void DecrementInitCount()
 	{
-		initCount = initCount - 1;
+		initCount--;
 		// When the last scope exits the shared handle is released, so a later entry creates a
 		// fresh one.
 		if (initCount == 0)
